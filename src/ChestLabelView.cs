@@ -133,8 +133,10 @@ namespace ChestHeim
                 ? (dir.z > 0f ? bounds.max.z : -bounds.min.z)
                 : (dir.x > 0f ? bounds.max.x : -bounds.min.x);
 
-            // Centred across the face at 42% of the chest's height from its bottom.
-            var position = new Vector3(bounds.center.x, bounds.min.y + bounds.size.y * 0.42f, bounds.center.z);
+            // Centred across the face at 42% of the chest's height from its bottom; along dir the
+            // depth is counted from the origin.
+            var position = new Vector3(frontOrBack ? bounds.center.x : 0f, bounds.min.y + bounds.size.y * 0.42f,
+                frontOrBack ? 0f : bounds.center.z);
             // The extra 0.015 lifts the plate off the face to avoid it flickering into the
             // surface.
             position += dir * (depth + 0.015f);
