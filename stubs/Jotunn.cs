@@ -15,12 +15,12 @@ namespace Jotunn.Configs
     public class RequirementConfig
     {
         public string Item;
-        public int Amount, AmountPerLevel;
+        public int Amount;
         public bool Recover;
 
         public RequirementConfig(string item = "", int amount = 1, int amountPerLevel = 0, bool recover = false)
         {
-            Item = item; Amount = amount; AmountPerLevel = amountPerLevel; Recover = recover;
+            Item = item; Amount = amount; Recover = recover;
         }
 
         public Piece.Requirement GetRequirement() => new Piece.Requirement

@@ -12,13 +12,9 @@ using Object = UnityEngine.Object;
 public static class World
 {
     // Prefab, name key, name, stack size.
-    private static readonly string[][] Items =
-    {
-        new[] { "Wood", "item_wood", "Wood", "50" }, new[] { "FineWood", "item_finewood", "Fine wood", "50" },
-        new[] { "Stone", "item_stone", "Stone", "50" }, new[] { "Bronze", "item_bronze", "Bronze", "50" },
-        new[] { "Iron", "item_iron", "Iron", "30" }, new[] { "SurtlingCore", "item_surtlingcore", "Surtling core", "50" },
-        new[] { "ArrowWood", "item_arrow_wood", "Wood arrow", "100" }, new[] { "Ruby", "item_ruby", "Ruby", "30" }
-    };
+    private const string Items = "Wood,item_wood,Wood,50;FineWood,item_finewood,Fine wood,50;Stone,item_stone,Stone,50;" +
+        "Bronze,item_bronze,Bronze,50;Iron,item_iron,Iron,30;SurtlingCore,item_surtlingcore,Surtling core,50;" +
+        "ArrowWood,item_arrow_wood,Wood arrow,100;Ruby,item_ruby,Ruby,30";
 
     // Ends the world before it; the new one's host is returned.
     public static Player Start()
@@ -33,11 +29,10 @@ public static class World
         ObjectDB.instance = new ObjectDB();
         Localization.instance = new Localization();
         Localization.instance.m_translations["piece_chest_blackmetal"] = "Black metal chest";
-        Localization.instance.m_translations["piece_workbench"] = "Workbench";
 
         var vanilla = new GameObject("Vanilla");
         vanilla.SetActive(false);
-        foreach (string[] item in Items)
+        foreach (string[] item in Items.Split(';').Select(i => i.Split(',')))
         {
             GameObject prefab = Prefab(vanilla, item[0], typeof(ItemDrop));
             ItemDrop.ItemData.SharedData shared = prefab.GetComponent<ItemDrop>().m_itemData.m_shared;

@@ -76,8 +76,9 @@ namespace ChestHeim.Tests
         {
             Player host = BootWithChest(out Container chest);
             ChestLabel.Write(chest, new LabelData { Text = "<b>Ore</b>\nbox" });
-            ClanChest.SetClan(chest, "Black metal chest");
-            Assert.Equal("Ore box\n[E] Open\n<color=#b39ddb>Clan chest: Black metal chest</color>\n[<color=yellow><b>Shift+E</b></color>] Label",
+            ClanChest.SetClan(chest, "Wolves");
+            chest.m_name = "Open";
+            Assert.Equal("Ore box\n[E] Open\n<color=#b39ddb>Clan chest: Wolves</color>\n[<color=yellow><b>Shift+E</b></color>] Label",
                 chest.GetHoverText());
 
             host.GetInventory().AddItem(Item(ClanChest.KeyItem), 1);

@@ -10,7 +10,7 @@ namespace ChestHeim.Tests
     {
         private static InventoryGui Gui => InventoryGui.instance;
 
-        /// <summary>Runs frames until <paramref name="chest"/> holds <paramref name="count"/> Wood: a copy was just made.</summary>
+        // Runs frames until the chest holds that much Wood: a copy was just made.
         private static void UntilCopied(Container chest, int count)
         {
             for (int i = 0; i < 40 && Count(chest, "Wood") != count; i++) World.Frame();
