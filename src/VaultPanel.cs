@@ -55,11 +55,7 @@ namespace ChestHeim
         /// <summary>Each stack you carry that isn't full takes the same item from the chest, as far as it holds it.</summary>
         private static void Restock()
         {
-            Container chest = InventoryGui.instance.m_currentContainer;
-            Player player = Player.m_localPlayer;
-            if (chest == null || player == null) return;
-
-            Inventory mine = player.GetInventory(), theirs = chest.GetInventory();
+            Inventory mine = Player.m_localPlayer.GetInventory(), theirs = InventoryGui.instance.m_currentContainer.GetInventory();
             foreach (ItemDrop.ItemData item in mine.GetAllItems())
             {
                 int amount = Mathf.Min(item.m_shared.m_maxStackSize - item.m_stack, theirs.CountItems(item.m_shared.m_name));

@@ -68,6 +68,7 @@ namespace ChestHeim.Tests
             World.Run(0.6f);
             Assert.Null(chest.GetComponentInChildren<TextMesh>());
             Assert.True(ChestLabel.Read(chest).Empty);
+            Assert.StartsWith("Black metal chest\n", chest.GetHoverText());
             ChestWindow.Close();
         }
 
@@ -104,7 +105,13 @@ namespace ChestHeim.Tests
             Assert.Contains("Clan chest: Wolves", chest.GetHoverText());
             ChestWindow.Close();
 
-            Assert.True(chest.CheckAccess(Guest(2L, "wOLVES").GetPlayerID()));
+            Player member = Guest(2L, "wOLVES");
+            member.GetInventory().AddItem(Item(ClanChest.KeyItem), 1);
+            chest.Interact(member, false, true);
+            World.Frame();
+            Assert.True(ChestWindow.IsOpen);
+            Assert.DoesNotContain("Clan", GUI.Drawn);
+            ChestWindow.Close();
             Assert.False(chest.CheckAccess(Guest(3L).GetPlayerID()));
             Player.m_localPlayer = host;
             ClanChest.MyClan = "";
