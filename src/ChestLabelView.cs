@@ -38,7 +38,13 @@ namespace ChestHeim
         private void Clear()
         {
             if (_root != null)
+            {
+                // The plate's mesh and material outlive its object.
+                var plate = _root.GetComponentInChildren<MeshFilter>();
+                Destroy(plate.sharedMesh);
+                Destroy(plate.GetComponent<MeshRenderer>().sharedMaterial);
                 Destroy(_root);
+            }
             _root = null;
             _fitText = null;
         }
@@ -231,8 +237,8 @@ namespace ChestHeim
             // The text mesh is measured on a later frame, once it has been built.
             _fitText = text;
             _fitWidth = available;
-            // Each line of text gets one row of height.
-            _fitHeight = row * Mathf.Max(1, data.Text.Split('\n').Length);
+            // All lines of text share the plate's one row of height.
+            _fitHeight = row;
             _fitTries = 0;
         }
 

@@ -41,6 +41,10 @@ namespace ChestHeim
             return chest.m_nview.GetZDO().GetString(KeyClan, "");
         }
 
+        /// <summary>The clan a player saved on their character, or "".</summary>
+        public static string ClanOf(Player player) =>
+            player != null && player.m_customData.TryGetValue(ClanKey, out string s) ? s : "";
+
         public static bool SameClan(string a, string b) =>
             a.Length > 0 && b.Length > 0 && string.Equals(a.Trim(), b.Trim(), System.StringComparison.CurrentCultureIgnoreCase);
 
@@ -94,7 +98,7 @@ namespace ChestHeim
 
             // Still the chest's creator, whether or not their clan was named when it was claimed.
             bool creator = __instance.m_nview.GetZDO().GetLong(ZDOVars.s_creator, 0L) == playerID;
-            __result = creator || ClanChest.SameClan(clan, ClanChest.MyClan);
+            __result = creator || ClanChest.SameClan(clan, ClanChest.ClanOf(Player.GetPlayer(playerID)));
         }
     }
 

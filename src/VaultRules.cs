@@ -10,15 +10,18 @@ namespace ChestHeim
     /// </remarks>
     internal static class VaultRules
     {
-        public static bool IsBuilder(Container chest)
+        public static bool IsBuilder(Container chest) => IsBuilder(chest, Player.m_localPlayer);
+
+        public static bool IsBuilder(Container chest, Player player)
         {
-            Player player = Player.m_localPlayer;
             return player != null && chest != null && chest.m_nview != null && chest.m_nview.IsValid() &&
                    chest.m_nview.GetZDO().GetLong(ZDOVars.s_creator, 0L) == player.GetPlayerID();
         }
 
-        public static bool CanTake(Container chest) =>
-            IsBuilder(chest) || ClanChest.SameClan(ClanChest.ClanOf(chest), ClanChest.MyClan);
+        public static bool CanTake(Container chest) => CanTake(chest, Player.m_localPlayer);
+
+        public static bool CanTake(Container chest, Player player) =>
+            IsBuilder(chest, player) || ClanChest.SameClan(ClanChest.ClanOf(chest), ClanChest.ClanOf(player));
 
         /// <summary>The chest open in the inventory screen is an Echo Chest that the player can't take from.</summary>
         public static bool Refuses(InventoryGui gui) =>
@@ -29,10 +32,10 @@ namespace ChestHeim
     [HarmonyPatch(typeof(Container), nameof(Container.CheckAccess))]
     internal static class VaultAccessPatch
     {
-        private static void Postfix(Container __instance, ref bool __result)
+        private static void Postfix(Container __instance, long playerID, ref bool __result)
         {
             if (VaultChest.IsVault(__instance))
-                __result = __result && (ChestHeimPlugin.OthersCanDeposit.Value || VaultRules.CanTake(__instance));
+                __result = __result && (ChestHeimPlugin.OthersCanDeposit.Value || VaultRules.CanTake(__instance, Player.GetPlayer(playerID)));
         }
     }
 

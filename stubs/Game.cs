@@ -1,8 +1,7 @@
 // Stand-in for the game's own types that the mod uses, in the global namespace as the game has
 // them, with its private members public as in the publicised assemblies the mod is built against.
-// Plain: a Container keeps its inventory as text in its ZDO's items value, saving it when the
-// inventory changes and loading it back when that value changed; the player hosts the world, so
-// ZNet is the server; ownership is always this game's.
+// Plain: a Container saves its inventory as text in its ZDO and loads it when that text changed;
+// the player hosts the world, so ZNet is the server; ownership is always this game's.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -325,6 +324,7 @@ public class Player : Humanoid
     public long m_playerID;
 
     public long GetPlayerID() => m_playerID;
+    public static Player GetPlayer(long playerID) => MonoBehaviour.Live.OfType<Player>().FirstOrDefault(p => p.m_playerID == playerID);
 
     public bool TakeInput() => true;
 }

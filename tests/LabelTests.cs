@@ -112,10 +112,13 @@ namespace ChestHeim.Tests
             Assert.True(ChestWindow.IsOpen);
             Assert.DoesNotContain("Clan", GUI.Drawn);
             ChestWindow.Close();
-            Assert.False(chest.CheckAccess(Guest(3L).GetPlayerID()));
+            Player outsider = Guest(3L);
+            Assert.False(chest.CheckAccess(outsider.GetPlayerID()));
+            // The host's game asks the asker's clan.
             Player.m_localPlayer = host;
+            Assert.False(chest.CheckAccess(outsider.GetPlayerID()));
             ClanChest.MyClan = "";
-            Assert.True(chest.CheckAccess(host.GetPlayerID()));
+            Assert.True(chest.CheckAccess(host.GetPlayerID()) && chest.CheckAccess(member.GetPlayerID()));
 
             ClanChest.MyClan = "Wolves";
             chest.Interact(host, false, true);

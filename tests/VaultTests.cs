@@ -51,6 +51,7 @@ namespace ChestHeim.Tests
             Assert.Null(Gui.m_currentContainer);
             Assert.False(ChestWindow.IsOpen);
             Player.m_localPlayer = host;
+            Assert.False(chest.CheckAccess(stranger.GetPlayerID()));
             chest.Interact(host, false, false);
             Assert.Same(chest, Gui.m_currentContainer);
             Gui.Hide();
