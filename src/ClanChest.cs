@@ -22,11 +22,7 @@ namespace ChestHeim
 
         public static string MyClan
         {
-            get
-            {
-                Player player = Player.m_localPlayer;
-                return player != null && player.m_customData.TryGetValue(ClanKey, out string s) ? s : "";
-            }
+            get => ClanOf(Player.m_localPlayer);
             set
             {
                 Player player = Player.m_localPlayer;
