@@ -298,30 +298,30 @@ namespace ChestHeim
         /// </remarks>
         private static void DrawClan(float s)
         {
-            string yours = ClanChest.ClanOf(_chest);
-            bool chest = VaultChest.IsVault(_chest);
+            string chestClan = ClanChest.ClanOf(_chest);
+            bool isVault = VaultChest.IsVault(_chest);
             GUILayout.Label("Your clan (saved on this character):");
             _clanText = GUILayout.TextField(_clanText, 24, GUILayout.Height(28 * s));
 
             GUILayout.Space(6 * s);
-            GUILayout.Label(yours.Length > 0
-                ? "This chest is shared with the clan \"" + yours + "\"."
+            GUILayout.Label(chestClan.Length > 0
+                ? "This chest is shared with the clan \"" + chestClan + "\"."
                 : "This chest isn't shared.");
-            if (chest) GUILayout.Label("An Echo Chest set to a clan shows the same things as every other Echo Chest set to that clan. Its own contents are replaced by theirs.");
+            if (isVault) GUILayout.Label("An Echo Chest set to a clan shows the same things as every other Echo Chest set to that clan. Its own contents are replaced by theirs.");
 
             GUILayout.Space(6 * s);
             bool named = _clanText.Trim().Length > 0;
 
             GUI.enabled = named;
-            if (GUILayout.Button(chest ? "Link this chest with my clan" : "Share this chest with my clan", GUILayout.Height(32 * s)))
+            if (GUILayout.Button(isVault ? "Link this chest with my clan" : "Share this chest with my clan", GUILayout.Height(32 * s)))
             {
                 ClanChest.MyClan = _clanText;
                 ClanChest.SetClan(_chest, _clanText);
                 _message = "Shared with " + _clanText.Trim() + ". Anyone whose clan is set to that name can open it.";
             }
 
-            GUI.enabled = yours.Length > 0;
-            if (GUILayout.Button(chest ? "Back to my own echo chests" : "Stop sharing", GUILayout.Height(32 * s)))
+            GUI.enabled = chestClan.Length > 0;
+            if (GUILayout.Button(isVault ? "Back to my own echo chests" : "Stop sharing", GUILayout.Height(32 * s)))
             {
                 ClanChest.SetClan(_chest, "");
                 _message = "No longer shared.";

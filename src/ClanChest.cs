@@ -18,7 +18,7 @@ namespace ChestHeim
         public const string KeyItem = "ChestHeim_ClanKey";
 
         // Each character keeps their own setting, so a player's clan travels with them.
-        private const string ClanKey = "VH.Clan";
+        private const string KeyPlayerClan = "VH.Clan";
 
         public static string MyClan
         {
@@ -26,7 +26,7 @@ namespace ChestHeim
             set
             {
                 Player player = Player.m_localPlayer;
-                if (player != null) player.m_customData[ClanKey] = (value ?? "").Trim();
+                if (player != null) player.m_customData[KeyPlayerClan] = (value ?? "").Trim();
             }
         }
 
@@ -39,7 +39,7 @@ namespace ChestHeim
 
         /// <summary>The clan a player saved on their character, or "".</summary>
         public static string ClanOf(Player player) =>
-            player != null && player.m_customData.TryGetValue(ClanKey, out string s) ? s : "";
+            player != null && player.m_customData.TryGetValue(KeyPlayerClan, out string s) ? s : "";
 
         public static bool SameClan(string a, string b) =>
             a.Length > 0 && b.Length > 0 && string.Equals(a.Trim(), b.Trim(), System.StringComparison.CurrentCultureIgnoreCase);
