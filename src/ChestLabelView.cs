@@ -230,13 +230,12 @@ namespace ChestHeim
             mr.sharedMaterial = text.font.material;
             mr.shadowCastingMode = ShadowCastingMode.Off;
 
-            // With an icon the text starts at left and may run to 0.03 short of the right edge.
-            float available = hasIcon ? width / 2f - 0.03f - left : width - 0.06f;
             textObject.transform.localPosition = new Vector3(hasIcon ? left : 0f, 0f, -0.004f);
 
             // The text mesh is measured on a later frame, once it has been built.
             _fitText = text;
-            _fitWidth = available;
+            // With an icon the text starts at left and may run to 0.03 short of the right edge.
+            _fitWidth = hasIcon ? width / 2f - 0.03f - left : width - 0.06f;
             // All lines of text share the plate's one row of height.
             _fitHeight = row;
             _fitTries = 0;

@@ -179,12 +179,11 @@ namespace ChestHeim
 
             GUILayout.Space(8 * s);
             GUILayout.Label("Preview:");
-            Color text = ChestLabel.ParseColor(_textColor, Color.white);
             GUILayout.BeginHorizontal(GUI.skin.box, GUILayout.Height(46 * s));
             Rect preview = GUILayoutUtility.GetRect(36 * s, 36 * s, GUILayout.Width(36 * s));
             if (icon != null) DrawSprite(preview, icon, ChestLabel.ParseColor(_iconColor, Color.white));
             Color old = GUI.contentColor;
-            GUI.contentColor = text;
+            GUI.contentColor = ChestLabel.ParseColor(_textColor, Color.white);
             GUILayout.Label(_text, _preview);
             GUI.contentColor = old;
             GUILayout.EndHorizontal();

@@ -113,8 +113,7 @@ namespace ChestHeim
 
             // Only opens over a chest you would have been allowed into anyway.
             var player = character as Player;
-            bool isVault = VaultChest.IsVault(__instance);
-            bool allowed = isVault ? VaultRules.CanTake(__instance) : __instance.CheckAccess(player.GetPlayerID());
+            bool allowed = VaultChest.IsVault(__instance) ? VaultRules.CanTake(__instance) : __instance.CheckAccess(player.GetPlayerID());
             if (!allowed) return true;
 
             ChestWindow.Open(__instance);

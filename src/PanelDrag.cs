@@ -17,8 +17,7 @@ namespace ChestHeim
         public void OnDrag(PointerEventData eventData)
         {
             if (Target == null || Target.parent == null) return;
-            float s = Mathf.Max(0.0001f, Target.parent.lossyScale.x);
-            Moved?.Invoke(eventData.delta / s);
+            Moved?.Invoke(eventData.delta / Mathf.Max(0.0001f, Target.parent.lossyScale.x));
         }
         public void OnEndDrag(PointerEventData eventData) => Dropped?.Invoke();
 
