@@ -1,4 +1,4 @@
-using HarmonyLib;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ChestHeim
@@ -30,8 +30,8 @@ namespace ChestHeim
         private static string _message = "";
         private static string _clanText = "";
         private static string _query = "";
-        private static System.Collections.Generic.List<(string prefab, string name)> _results =
-            new System.Collections.Generic.List<(string prefab, string name)>();
+        private static List<(string prefab, string name)> _results =
+            new List<(string prefab, string name)>();
 
         private static readonly Color[] Swatches =
         {
@@ -240,9 +240,9 @@ namespace ChestHeim
             GUI.color = wasTint;
         }
 
-        private static System.Collections.Generic.List<(string prefab, string name)> Search(string query)
+        private static List<(string prefab, string name)> Search(string query)
         {
-            var result = new System.Collections.Generic.List<(string, string)>();
+            var result = new List<(string, string)>();
             query = (query ?? "").Trim();
             if (ObjectDB.instance == null) return result;
 

@@ -3,7 +3,6 @@ using HarmonyLib;
 using Jotunn.Configs;
 using Jotunn.Entities;
 using Jotunn.Managers;
-using UnityEngine;
 
 namespace ChestHeim
 {
