@@ -106,7 +106,7 @@ namespace ChestHeim
                 }
             };
 
-            // The clone is named from BasePiece; if that prefab is missing, PiecePrefab comes back
+            // The clone is made from BasePiece; if that prefab is missing, PiecePrefab comes back
             // null and nothing is registered.
             var piece = new CustomPiece(VaultChest.PrefabName, BasePiece, config);
             var prefab = piece.PiecePrefab;
